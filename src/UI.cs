@@ -147,7 +147,7 @@ namespace UI
         {
             panel.transform.FindChild(page);
             foreach (Transform child in panel.transform)
-                child.gameObject.SetActive(child.gameObject.name == page);
+                child.gameObject.SetActive(child.name == page);
         }
     }
 

@@ -14,8 +14,14 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        string ownName;
         internal bool destroyed;
+
+        public virtual string name
+        {
+            get { return ownName; }
+            set { ownName = value; }
+        }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -123,6 +129,12 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
 
+        public override string name
+        {
+            get { return gameObject.name; }
+            set { gameObject.name = value; }
+        }
+
         public T GetComponent<T>() where T : Component, new()
         {
             return gameObject.GetComponent<T>();
@@ -160,7 +172,7 @@ namespace UnityEngine
             Transform found = null;
             foreach (string part in path.Split('/'))
             {
-                found = level.Find(t => t.gameObject.name == part);
+                found = level.Find(t => t.name == part);
                 if (found == null)
                     return null;
                 level = found.children;
