@@ -57,6 +57,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         EventSystem.register((int)MAIN_EVENT.MAIN_EVENT_CONTROLLER_STATUS,
             onChangeStatus);
         EventSystem.register((int)GLOBLE_EVENT.GLOBLE_EVENT_PRESENT_COUNT, onShowPresentCount);
+        EventSystem.register((int)GLOBLE_EVENT.GLOBLE_EVENT_USER_UPDATE, onUserUpdate);
 
         // The login flag is cleared right away, so the announcement opens only on the first enable
         // after a login, and never while a forced guide is running.
@@ -86,8 +87,6 @@ public class MainBody : SingletonMonoBehavior<MainBody>
 
     void OnDisable()
     {
-        // The user update handler is registered once in Start but removed on every disable. After
-        // the first disable and re-enable it no longer receives user updates.
         EventSystem.unregEvent((int)GLOBLE_EVENT.GLOBLE_EVENT_USER_UPDATE, onUserUpdate);
         EventSystem.unregEvent((int)GLOBLE_EVENT.GLOBLE_EVENT_PRESENT_COUNT, onShowPresentCount);
         EventSystem.unregEvent((int)VIEW_CONTROLLER_CALLBACK.CONTROLLER_CALLBACK_MSGBOX_CLOSE, onBoxClose);
@@ -128,7 +127,6 @@ public class MainBody : SingletonMonoBehavior<MainBody>
     {
 	 // Language update is sent once on start, after Init has bound the buttons.
 	 EventSystem.sendEvent((int)GLOBLE_EVENT.GLOBLE_EVENT_LANGUAGE_UPDATE);
-        EventSystem.register((int)GLOBLE_EVENT.GLOBLE_EVENT_USER_UPDATE, onUserUpdate);
     }
 
     void GetNewNotice(string notice)
@@ -211,13 +209,10 @@ public class MainBody : SingletonMonoBehavior<MainBody>
     {
         DataCenter.UserInfo uInfo = DataCenter.DataManager.getModule<DataUser>(DATA_MODULE.Data_User).mainUser;
         // && binds tighter than ||. The guild effects are hidden below level 15, or when the
-        // player is in a guild and has already collected guild power. This method only hides them
-        // and never turns them back on.
-        if (uInfo.level < 15 || uInfo.guildID != 0 && DataManager.getModule<DataGuild>(DATA_MODULE.Data_Guild).IsHaveGetGuildPower())
-        {
-            transform.FindChild("bodyMove/MainPage/MainPage_Guild/FX_MainPage_Guild").gameObject.SetActive(false);
-            transform.FindChild("bodyMove/MainPage/MainPage_Guild/FX_FirePlane").gameObject.SetActive(false);
-		}
+        // player is in a guild and has already collected guild power; otherwise they are shown.
+        bool hide = uInfo.level < 15 || uInfo.guildID != 0 && DataManager.getModule<DataGuild>(DATA_MODULE.Data_Guild).IsHaveGetGuildPower();
+        transform.FindChild("bodyMove/MainPage/MainPage_Guild/FX_MainPage_Guild").gameObject.SetActive(!hide);
+        transform.FindChild("bodyMove/MainPage/MainPage_Guild/FX_FirePlane").gameObject.SetActive(!hide);
     }
 
     private void onUserUpdate(int nEvent, object param)
@@ -504,7 +499,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         UiMgr.instance.LoadPanelStageMgr();
 
         FadeController.instance.FadeOut(0.2f);
-        // This path does not call setCurObj, so the previous section object stays as it was.
+        setCurObj(PanelFinder.instance.FindPanel("PanelStageMgr(Clone)"));
         PanelStack.instance.goNext("PanelStageMgr(Clone)/PanelChaos", null);
 
         panelMain._toBody = true;
