@@ -52,9 +52,9 @@ namespace UnityEngine
         public static void DestroyImmediate(GameObject obj)
         {
             obj.transform.detach();
-            foreach (Component component in obj.GetComponentsInChildren<Component>())
+            foreach (Component component in obj.GetComponentsInChildren<Component>(true))
                 component.destroyed = component.gameObject.destroyed = true;
-            foreach (MonoBehaviour behaviour in obj.GetComponentsInChildren<MonoBehaviour>())
+            foreach (MonoBehaviour behaviour in obj.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 behaviour.sync();
                 if (behaviour.awoken)
@@ -90,7 +90,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             active = value;
-            foreach (MonoBehaviour behaviour in GetComponentsInChildren<MonoBehaviour>())
+            foreach (MonoBehaviour behaviour in GetComponentsInChildren<MonoBehaviour>(true))
                 behaviour.sync();
         }
 
@@ -112,9 +112,11 @@ namespace UnityEngine
             return components.OfType<T>().ToArray();
         }
 
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            return GetComponents<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
+            if (!includeInactive && !activeInHierarchy)
+                return new T[0];
+            return GetComponents<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
         }
 
         public static GameObject Find(string path)
@@ -154,6 +156,7 @@ namespace UnityEngine
             detach();
             parent = newParent;
             (parent == null ? roots : parent.children).Add(this);
+            // Its new place may change whether it is active in the hierarchy.
             gameObject.SetActive(gameObject.active);
         }
 
