@@ -96,6 +96,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         EventSystem.unregEvent(
             (int)VIEW_CONTROLLER_CALLBACK.CONTROLLER_CALLBACK_CLOSE,
             onBackClick);
+        EventSystem.unregEvent((int)MAIN_EVENT.MAIN_EVENT_CONTROLLER_STATUS, onChangeStatus);
         SingletonMonoBehaviorNoDestroy<NoticeHandler>.instance.GetNewNotice -= GetNewNotice;
     }
 
