@@ -28,7 +28,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
     /// Cached in ShowPresentCount, which OnEnable calls first. Update reads these four every frame,
     /// so that call has to stay ahead of the first Update.
     /// </summary>
-    DataArena AreaData;
+    DataArena ArenaData;
     DataGuild GuildData;
     DataExpedition ExpeditionData;
     DataBattle BattleData;
@@ -320,7 +320,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
             bPresentWarn = true;
         }
 
-        AreaData = DataManager.getModule<DataArena>(DATA_MODULE.Data_Arena);
+        ArenaData = DataManager.getModule<DataArena>(DATA_MODULE.Data_Arena);
         GuildData = DataManager.getModule<DataGuild>(DATA_MODULE.Data_Guild);
         ExpeditionData = DataManager.getModule<DataExpedition>(DATA_MODULE.Data_Expediton);
         BattleData = DataManager.getModule<DataBattle>(DATA_MODULE.Data_Battle);
@@ -771,7 +771,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         // A pending arena reward with no arena panel loaded opens the arena and skips the rest of
         // this frame. The reward is still set, so this is checked again each frame until the panel
         // exists.
-        if (AreaData.result != null && AreaData.result.reward != null && UiMgr.instance.panelArena_ == null)
+        if (ArenaData.result != null && ArenaData.result.reward != null && UiMgr.instance.panelArena_ == null)
         {
             StartCoroutine(_onArena(false));
             return;
