@@ -38,7 +38,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         // Runs first because it fills the data module fields Update depends on, besides refreshing
         // the gift counter.
         ShowPresentCount();
-        showRoutineStatu();
+        showRoutineStatus();
         showChaosKey();
         showFirstPayStatus();
         showGuildEff();
@@ -159,7 +159,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         }
     }
 
-    void showRoutineStatu()
+    void showRoutineStatus()
     {
         bool isReward = DataCenter.DataManager.getModule<DataRoutine>(DATA_MODULE.Data_Routine).isReward();
         GameObject doneObj = transform.FindChild("Routine/done").gameObject;
@@ -236,7 +236,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
 
     private void onChangeStatus(int nEvent, object param)
     {
-        showRoutineStatu();
+        showRoutineStatus();
     }
 
     void showChaosKey()
@@ -265,28 +265,28 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         bool hasNotPay = uInfo.totalDiamond <= 0 ? true : false;
         bool hadGetGift = uInfo.getStateFlag(UserStateFlag.PaymentHeroGift);
 
-        GameObject firestPayObj = transform.FindChild("FirstPay").gameObject;
-        GameObject firestPayDoneObj = transform.FindChild("FirstPay/done").gameObject;
-        if (firestPayObj != null && firestPayDoneObj != null)
+        GameObject firstPayObj = transform.FindChild("FirstPay").gameObject;
+        GameObject firstPayDoneObj = transform.FindChild("FirstPay/done").gameObject;
+        if (firstPayObj != null && firstPayDoneObj != null)
         {
             // Not paid shows the button without the done mark. Paid with the gift claimed shows
             // both. Paid with the gift still unclaimed hides the whole button.
             if (hasNotPay)
             {
-                firestPayObj.SetActive(true);
-                firestPayDoneObj.SetActive(false);
+                firstPayObj.SetActive(true);
+                firstPayDoneObj.SetActive(false);
             }
             else
             {
                 if (hadGetGift)
                 {
-                    firestPayObj.SetActive(true);
-                    firestPayDoneObj.SetActive(true);
+                    firstPayObj.SetActive(true);
+                    firstPayDoneObj.SetActive(true);
                 }
                 else
                 {
-                    firestPayObj.SetActive(false);
-                    firestPayDoneObj.SetActive(false);
+                    firstPayObj.SetActive(false);
+                    firstPayDoneObj.SetActive(false);
                 }
             }
         }
