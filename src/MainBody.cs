@@ -252,7 +252,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         }
         else
         {
-            if (keyObj.activeSelf == true)
+            if (keyObj.activeSelf)
                 keyObj.SetActive(false);
         }
     }
@@ -262,7 +262,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
         DataCenter.UserInfo uInfo = DataCenter.DataManager.getModule<DataUser>(DATA_MODULE.Data_User).mainUser;
 
         // A totalDiamond of zero or less counts as not having paid.
-        bool hasNotPay = uInfo.totalDiamond <= 0 ? true : false;
+        bool hasNotPay = uInfo.totalDiamond <= 0;
         bool hadGetGift = uInfo.getStateFlag(UserStateFlag.PaymentHeroGift);
 
         GameObject firstPayObj = transform.FindChild("FirstPay").gameObject;
@@ -829,7 +829,7 @@ public class MainBody : SingletonMonoBehavior<MainBody>
             BattleData.m_promotion = PromotionStyle.NULL;
             BattleData.noRebirth = false;
         }
-        else if (BattleData.noRebirth == true)
+        else if (BattleData.noRebirth)
         {
             // Cleared before loading so the stage manager opens only once per outcome.
             BattleData.noRebirth = false;
